@@ -611,8 +611,8 @@ namespace GarreRa
         public bool SetDeviceSetting(string encString)
         {
             bool IsSuccess = false;
-            string org = GarreRa.DataTranslate.Decrypt(encString);
-            List<string[]> currList = GarreRa.DataTranslate.Deserialize<List<string[]>>(org);
+            string org = DataTranslate.Decrypt(encString);
+            List<string[]> currList = DataTranslate.Deserialize<List<string[]>>(org);
 
             byte[] SetDeviceSettingCmd = GetSetDeviceSettingCmd(currList);
             byte[] ReceiveBA = SendCOMCmd(SetDeviceSettingCmd, 200);

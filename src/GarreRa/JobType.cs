@@ -1,0 +1,9 @@
+namespace GarreRa
+{
+    public enum JobType
+    {
+        DetectDevice,
+        ApproveSettings,
+        Flash
+    }
+}
