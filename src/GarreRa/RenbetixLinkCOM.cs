@@ -74,6 +74,7 @@ namespace GarreRa
 
         public RenbetixLinkCOM(string aPortName)
         {
+            portName = aPortName;
             InitComPort(aPortName);
         }
 
@@ -88,7 +89,6 @@ namespace GarreRa
             sp.Parity = Parity.None;
             sp.DataBits = 8;
             sp.StopBits = StopBits.One;
-            sp.DiscardNull = false;
             sp.DtrEnable = false;
             moduleID = "";
             moduleSN = "";
@@ -142,7 +142,6 @@ namespace GarreRa
                 sp.ReadTimeout = ReadTimeOut;
                 sp.Open();
                 sp.DtrEnable = false;
-                sp.DiscardNull = false;
                 sp.DiscardInBuffer();
                 WriteLog(".Open COM Port.", ENABLE_LOG);
                 IsOpen = true;
@@ -172,6 +171,7 @@ namespace GarreRa
         {
             bool IsSuccess = false;
             sp.PortName = comPort;
+            portName = comPort;
 
             if (portName == "")
             {

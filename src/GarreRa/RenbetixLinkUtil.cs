@@ -274,7 +274,7 @@ namespace GarreRa
 
                             foreach (string subsubsub in subsubReg.GetSubKeyNames())
                             {
-                                if (subsubsub == "Device Parameters")
+                                if (string.Equals(subsubsub, "Device Parameters", StringComparison.OrdinalIgnoreCase))
                                 {
                                     RegistryKey subsubsubReg = subsubReg.OpenSubKey(subsubsub);
 
