@@ -7,29 +7,44 @@ using Xunit;
 
 namespace GarreRa.Tests
 {
-    // Hosts one control in a form on its own thread with a message loop, as the browser does.
+    // Hosts one control in a form on the UI thread, which runs a message loop, as the browser does.
+    // All hosts share one UI thread: under Mono, a background worker started on a second UI thread
+    // never delivered its progress there (seen here).
     public sealed class UiHost : IDisposable
     {
-        private Form form;
-        private readonly Thread thread;
+        private static Form loop;
+        private readonly Form form;
 
         public global::GarreRa.GarreRa Control { get; private set; }
 
         public UiHost()
         {
-            ManualResetEventSlim shown = new ManualResetEventSlim();
-            thread = new Thread(() =>
+            lock (typeof(UiHost))
             {
-                form = new Form();
+                if (loop == null)
+                {
+                    ManualResetEventSlim shown = new ManualResetEventSlim();
+                    Thread thread = new Thread(() =>
+                    {
+                        Form first = new Form();
+                        first.Shown += (s, e) => shown.Set();
+                        loop = first;
+                        Application.Run(first);
+                    });
+                    thread.SetApartmentState(ApartmentState.STA);
+                    thread.IsBackground = true;
+                    thread.Start();
+                    Assert.True(shown.Wait(TimeSpan.FromSeconds(30)), "the UI thread did not start");
+                }
+            }
+            form = (Form)loop.Invoke(new Func<Form>(() =>
+            {
+                Form f = new Form();
                 Control = new global::GarreRa.GarreRa();
-                form.Controls.Add(Control);
-                form.Shown += (s, e) => shown.Set();
-                Application.Run(form);
-            });
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.IsBackground = true;
-            thread.Start();
-            Assert.True(shown.Wait(TimeSpan.FromSeconds(30)), "the form did not show");
+                f.Controls.Add(Control);
+                f.Show();
+                return f;
+            }));
         }
 
         public T Run<T>(Func<global::GarreRa.GarreRa, T> call)
@@ -50,7 +65,6 @@ namespace GarreRa.Tests
         public void Dispose()
         {
             form.Invoke(new Action(form.Close));
-            thread.Join(TimeSpan.FromSeconds(10));
         }
     }
 }
