@@ -59,7 +59,7 @@ namespace GarreRa.Tests
 
         public string LogText
         {
-            get { return Run(c => c.Controls.Find("textBox1", true)[0].Text); }
+            get { return Run(c => Find<TextBox>("textBox1").Text); }
         }
 
         public void Dispose()
