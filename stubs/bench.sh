@@ -1,8 +1,9 @@
 #!/usr/bin/env bash
-# Stand-in bench for GarreRa (no code of the real hosts): builds the stand-ins in stubs/, starts
-# the dongle-and-module stand-in and the firmware server, sets what the control's process needs,
-# runs the command it is given (under xvfb-run -a where there is no display) and stops what it
-# started. Logs: /tmp/garrera-bench/dongle.log (every frame in and out) and firmware.log.
+# Stand-in bench for GarreRa (no code of the real hosts): builds the stand-ins in stubs/, restores
+# the tests and the example host before http_proxy is set, starts the dongle-and-module stand-in
+# and the firmware server, sets what the control's process needs, runs the command it is given
+# (under xvfb-run -a where there is no display) and stops what it started. Logs:
+# /tmp/garrera-bench/dongle.log (every frame in and out) and firmware.log.
 #
 # Usage: bash stubs/bench.sh [--no-dongle] COMMAND [ARGS...]
 #   --no-dongle  start no dongle stand-in: the tests start and stop their own
@@ -32,6 +33,10 @@ mkdir -p "$bench/firmware"
 gcc -shared -fPIC -O2 -Wall -o "$bench/serial-lines.so" "$here/serial-lines.c" -ldl
 dotnet build "$here/Dongle/Dongle.csproj" -nologo -v q -o "$bench/dongle" >"$bench/build.log" 2>&1 \
     || { cat "$bench/build.log" >&2; exit 1; }
+# Restored here, before http_proxy is set below: NuGet would send its feed to the firmware server.
+for project in "$here/../tests" "$here/../example"; do
+    dotnet restore "$project" -v q >>"$bench/build.log" 2>&1 || { cat "$bench/build.log" >&2; exit 1; }
+done
 
 pids=()
 stop() {
