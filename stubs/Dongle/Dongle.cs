@@ -3,12 +3,14 @@
 // It opens a pseudo-terminal, sets it raw, links it at $GARRERA_PORT and registers that path
 // as the dongle's COM port in Mono's registry: SYSTEM\CurrentControlSet\Enum\USB\
 // VID_10C4&PID_89A8\<serial>\Device Parameters value PortName, and a value whose name holds
-// "Device" under HARDWARE\DEVICEMAP\SERIALCOMM. The path is a link so that it is the same on
-// every start: Mono caches registry values in each process that has read them.
+// "Device" under HARDWARE\DEVICEMAP\SERIALCOMM. Mono caches registry values in each process that
+// has read them, and reads only the list of subkeys afresh: so the path is a link, the same on
+// every start, the SERIALCOMM value stays once written, and only the Enum\USB instance key comes
+// and goes with the stand-in.
 // It answers the module's frames from its own state, sends the boot frame whenever DTR rises
 // (each level is read from $GARRERA_DTR_FILE, where stubs/serial-lines.c appends it), logs every
-// frame in and out as hex on standard output, and removes its link and registry entries when
-// its standard input closes.
+// frame in and out as hex on standard output, and removes its link and its Enum\USB instance key
+// when its standard input closes.
 //
 // Usage: mono Dongle.exe [--blank] [--firmware-out FILE]
 //   --blank             start with blank firmware (FW status 0)
@@ -128,10 +130,6 @@ namespace GarreRa.Stubs
             using (RegistryKey usb = Registry.LocalMachine.OpenSubKey(UsbKey, true))
             {
                 if (usb != null) usb.DeleteSubKeyTree(SerialNumber, false);
-            }
-            using (RegistryKey map = Registry.LocalMachine.OpenSubKey(CommMapKey, true))
-            {
-                if (map != null) map.DeleteValue(CommValue, false);
             }
         }
 
