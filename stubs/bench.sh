@@ -17,6 +17,8 @@
 #   GARRERA_FIRMWARE_URL  its address, http://127.0.0.1:PORT/
 #   http_proxy            the firmware server too, so that the control's fixed model URLs reach
 #                         this machine and never the network
+#   XDG_DESKTOP_DIR       /tmp/garrera-bench where $HOME/Desktop is missing: Mono's file dialogs
+#                         start there and refuse every file name while it does not exist
 set -euo pipefail
 dongle=1
 if [ "${1:-}" = "--no-dongle" ]; then
@@ -63,6 +65,7 @@ export GARRERA_FIRMWARE_DIR="$bench/firmware"
 export GARRERA_FIRMWARE_URL="http://127.0.0.1:$http_port/"
 export http_proxy="$GARRERA_FIRMWARE_URL"
 export no_proxy="127.0.0.1,localhost"
+[ -d "$HOME/Desktop" ] || export XDG_DESKTOP_DIR="$bench"
 
 if [ "$dongle" = 1 ]; then
     mkfifo "$bench/dongle.in"
