@@ -378,36 +378,39 @@ namespace GarreRa
                         IsValidData = RenbetixLinkUtil.IsValidDataFormat(ReceiveBA);
                     }
 
-                    try
+                    if (IsValidData)
                     {
-                        byte[] idBA = new byte[7];
-                        byte[] snBA = new byte[4];
-                        System.Array.Copy(ReceiveBA, 4, idBA, 0, 7);
-                        System.Array.Copy(ReceiveBA, 11, snBA, 0, 4);
-
-                        string iFV = ReceiveBA[17].ToString() + "." + ReceiveBA[16].ToString();
-
-                        moduleID = RenbetixLinkUtil.ByteArray2HEXString(idBA);
-                        moduleSN = RenbetixLinkUtil.ByteArray2HEXString(snBA);
-
-                        if ((byte)ReceiveBA[15] == 0)
+                        try
                         {
-                            moduleFV = iFV;
+                            byte[] idBA = new byte[7];
+                            byte[] snBA = new byte[4];
+                            System.Array.Copy(ReceiveBA, 4, idBA, 0, 7);
+                            System.Array.Copy(ReceiveBA, 11, snBA, 0, 4);
+
+                            string iFV = ReceiveBA[17].ToString() + "." + ReceiveBA[16].ToString();
+
+                            moduleID = RenbetixLinkUtil.ByteArray2HEXString(idBA);
+                            moduleSN = RenbetixLinkUtil.ByteArray2HEXString(snBA);
+
+                            if ((byte)ReceiveBA[15] == 0)
+                            {
+                                moduleFV = iFV;
+                            }
+                            else
+                            {
+                                moduleFV = iFV + "." + ((byte)ReceiveBA[15]).ToString() + "(Beta)";
+                            }
+
+                            moduleFWStatus = (byte)ReceiveBA[18];
+                            CurrSetting = RenbetixLinkUtil.ByteArray2HEXString(ReceiveBA);
                         }
-                        else
+                        catch (Exception)
                         {
-                            moduleFV = iFV + "." + ((byte)ReceiveBA[15]).ToString() + "(Beta)";
+
                         }
 
-                        moduleFWStatus = (byte)ReceiveBA[18];
-                        CurrSetting = RenbetixLinkUtil.ByteArray2HEXString(ReceiveBA);
+                        return ReceiveBA;
                     }
-                    catch (Exception)
-                    {
-
-                    }
-
-                    return ReceiveBA;
                 }
 
                 if (IsValidData)
@@ -456,7 +459,7 @@ namespace GarreRa
             //1.GetDeiceInfo
             byte[] GetDeviceInfoBA = GetDeviceInfoBySetDTR();
 
-            if (GetDeviceInfoBA == null || GetDeviceInfoBA.Length == 0)
+            if (!RenbetixLinkUtil.IsValidDataFormat(GetDeviceInfoBA))
             {
                 //fail
                 return IsSuccess;
@@ -480,7 +483,7 @@ namespace GarreRa
 
                 //1.GetDeiceInfo
                 byte[] GetDeviceInfoBA = GetDeviceInfoByReset();
-                if (GetDeviceInfoBA == null || GetDeviceInfoBA.Length == 0)
+                if (!RenbetixLinkUtil.IsValidDataFormat(GetDeviceInfoBA))
                 {
                     //fail
                     return IsSuccess;
