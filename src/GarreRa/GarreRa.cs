@@ -219,6 +219,7 @@ namespace GarreRa
             {
                 xCOM.Dispose();
             }
+            xCOM = null;
 
              return rstring;
         }
@@ -391,6 +392,11 @@ namespace GarreRa
             else
             {
                 s = "0," + dstr1[1];
+
+                if (xCOM != null)
+                {
+                    xCOM.Disconnect();
+                }
             }
             return s;
         }
@@ -425,6 +431,7 @@ namespace GarreRa
             _md5value = md5value;
             _fileURL = fileURL;
 
+            _isFlashRunning = true;
             bgWorker.RunWorkerAsync();
         }
 
