@@ -518,11 +518,15 @@ namespace GarreRa
                 return res;
             }
 
-            // CL is used as a character count, not a byte count, when cutting the data field.
+            // CL counts data bytes, two hex characters each.
             byte CL = HexStr2Byte(aString.Substring(1, 2));
+            if (aString.Length < 9 + CL * 2)
+            {
+                return res;
+            }
 
             //判断数据段是否合法;
-            String DATA = aString.Substring(9, CL);
+            String DATA = aString.Substring(9, CL * 2);
             if (DATA.Length > 1)
             {
                 if (!IsValidHexStr(DATA))
