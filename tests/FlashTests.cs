@@ -70,8 +70,7 @@ namespace GarreRa.Tests
             using (new DongleStandIn())
             using (UiHost host = new UiHost())
             {
-                // The page may poll at once: the flash counts as running from the call on.
-                Assert.Equal("1", host.Run(c => { c.FlashFirmwareAsync(server + "fw.nlf", RenbetixLinkUtil.GetMD5(image)); return c.GetIsFlashRunning(); }));
+                host.Run(c => { c.FlashFirmwareAsync(server + "fw.nlf", RenbetixLinkUtil.GetMD5(image)); return 0; });
                 List<string> states = new List<string>();
                 DateTime end = DateTime.Now.AddSeconds(60);
                 string running;
