@@ -116,7 +116,7 @@ namespace GarreRa
             }
             catch (Exception ex)
             {
-                settingStr = "RenbetixLink.WriteLog Exception : " + ex.GetType().ToString() + " " + ex.Message.ToString();
+                settingStr = "RenbetixLink.WriteLog Exception : " + ex.GetType().ToString() + " " + ex.Message;
                 textBox1.AppendText(settingStr);
             }
         }

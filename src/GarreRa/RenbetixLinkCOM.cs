@@ -253,16 +253,16 @@ namespace GarreRa
                     moduleID = RenbetixLinkUtil.ByteArray2HEXString(idBA);
                     moduleSN = RenbetixLinkUtil.ByteArray2HEXString(snBA);
 
-                    if ((byte)ReceiveBA[15] == 0)
+                    if (ReceiveBA[15] == 0)
                     {
                         moduleFV = iFV;
                     }
                     else
                     {
-                        moduleFV = iFV + "." + ((byte)ReceiveBA[15]).ToString() + "(Beta)";
+                        moduleFV = iFV + "." + ReceiveBA[15].ToString() + "(Beta)";
                     }
 
-                    moduleFWStatus = (byte)ReceiveBA[18];
+                    moduleFWStatus = ReceiveBA[18];
                     CurrSetting = RenbetixLinkUtil.ByteArray2HEXString(ReceiveBA);
 
                     CurrMessage = "GetDeviceInfoBySetDTR() : Recieved Data is valid!" + RenbetixLinkUtil.ByteArray2HEXString(ReceiveBA);
@@ -299,16 +299,16 @@ namespace GarreRa
                         moduleID = RenbetixLinkUtil.ByteArray2HEXString(idBA);
                         moduleSN = RenbetixLinkUtil.ByteArray2HEXString(snBA);
 
-                        if ((byte)ReceiveBA[15] == 0)
+                        if (ReceiveBA[15] == 0)
                         {
                             moduleFV = iFV;
                         }
                         else
                         {
-                            moduleFV = iFV + "." + ((byte)ReceiveBA[15]).ToString() + "(Beta)";
+                            moduleFV = iFV + "." + ReceiveBA[15].ToString() + "(Beta)";
                         }
 
-                        moduleFWStatus = (byte)ReceiveBA[18];
+                        moduleFWStatus = ReceiveBA[18];
                         CurrSetting = RenbetixLinkUtil.ByteArray2HEXString(ReceiveBA);
 
                         CurrMessage = "GetDeviceInfoBySetDTR() : Recieved Data is valid!" + RenbetixLinkUtil.ByteArray2HEXString(ReceiveBA);
@@ -392,16 +392,16 @@ namespace GarreRa
                             moduleID = RenbetixLinkUtil.ByteArray2HEXString(idBA);
                             moduleSN = RenbetixLinkUtil.ByteArray2HEXString(snBA);
 
-                            if ((byte)ReceiveBA[15] == 0)
+                            if (ReceiveBA[15] == 0)
                             {
                                 moduleFV = iFV;
                             }
                             else
                             {
-                                moduleFV = iFV + "." + ((byte)ReceiveBA[15]).ToString() + "(Beta)";
+                                moduleFV = iFV + "." + ReceiveBA[15].ToString() + "(Beta)";
                             }
 
-                            moduleFWStatus = (byte)ReceiveBA[18];
+                            moduleFWStatus = ReceiveBA[18];
                             CurrSetting = RenbetixLinkUtil.ByteArray2HEXString(ReceiveBA);
                         }
                         catch (Exception)
@@ -426,16 +426,16 @@ namespace GarreRa
                     moduleID = RenbetixLinkUtil.ByteArray2HEXString(idBA);
                     moduleSN = RenbetixLinkUtil.ByteArray2HEXString(snBA);
 
-                    if ((byte)ReceiveBA[15] == 0)
+                    if (ReceiveBA[15] == 0)
                     {
                         moduleFV = iFV;
                     }
                     else
                     {
-                        moduleFV = iFV + "." + ((byte)ReceiveBA[15]).ToString() + "(Beta)";
+                        moduleFV = iFV + "." + ReceiveBA[15].ToString() + "(Beta)";
                     }
 
-                    moduleFWStatus = (byte)ReceiveBA[18];
+                    moduleFWStatus = ReceiveBA[18];
                     CurrSetting = RenbetixLinkUtil.ByteArray2HEXString(ReceiveBA);
 
                     CurrMessage = "GetDeviceInfoBySetDTR() : Recieved Data is valid!" + RenbetixLinkUtil.ByteArray2HEXString(ReceiveBA);
@@ -547,16 +547,16 @@ namespace GarreRa
             moduleID = RenbetixLinkUtil.ByteArray2HEXString(idBA);
             moduleSN = RenbetixLinkUtil.ByteArray2HEXString(snBA);
 
-            if ((byte)ReceiveBA[15] == 0)
+            if (ReceiveBA[15] == 0)
             {
                 moduleFV = iFV;
             }
             else
             {
-                moduleFV = iFV + "." + ((byte)ReceiveBA[15]).ToString() + "(Beta)";
+                moduleFV = iFV + "." + ReceiveBA[15].ToString() + "(Beta)";
             }
 
-            moduleFWStatus = (byte)ReceiveBA[18];
+            moduleFWStatus = ReceiveBA[18];
 
 
             IsSuccess = true;
@@ -947,7 +947,7 @@ namespace GarreRa
                 }
                 catch (Exception ex)
                 {
-                    string errMsg = "RenbetixLink.WriteLog Exception : " + ex.GetType().ToString() + " " + ex.Message.ToString();
+                    string errMsg = "RenbetixLink.WriteLog Exception : " + ex.GetType().ToString() + " " + ex.Message;
                     log.AppendText(errMsg);
                 }
             }

@@ -198,7 +198,7 @@ namespace GarreRa
                 string sTotal = sLeft+sRight;
                 int a = Convert.ToByte(sTotal,16);
 
-                by[i] = (byte) Convert.ToByte(a);
+                by[i] = Convert.ToByte(a);
             } 
             return by;
         }
