@@ -368,8 +368,7 @@ namespace GarreRa
         public string SaveDeviceSetting(string EncString)
         {
             string s = "";
-            List<string[]> devData = new List<string[]>();
-            devData = DetectDevice(JobType.ApproveSettings);
+            List<string[]> devData = DetectDevice(JobType.ApproveSettings);
 
             string[] dstr1 = devData[0];
 
@@ -513,8 +512,7 @@ namespace GarreRa
                 return rstring;
             }
 
-            List<string[]> devData = new List<string[]>();
-            devData = DetectDevice(JobType.Flash);
+            List<string[]> devData = DetectDevice(JobType.Flash);
             string[] dstr1 = devData[0];
             dt2 = DateTime.Now;
             ts = dt2 - dt1;
@@ -710,9 +708,7 @@ namespace GarreRa
 
         private string GenDefaultSettingFileName(string modelName)
         {
-            string retDefaultName = modelName + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".nle";
-
-            return retDefaultName;
+            return modelName + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".nle";
         }
 
 
@@ -765,8 +761,7 @@ namespace GarreRa
 
         private void button1_Click(object sender, EventArgs e)
         {
-            string s = string.Empty;
-            s = DetectDeviceStr();
+            string s = DetectDeviceStr();
             string decS = DataTranslate.Decrypt(s);
             List<string[]> dstr2 = DataTranslate.Deserialize<List<string[]>>(decS);
             string[] dstr1 = dstr2[0];

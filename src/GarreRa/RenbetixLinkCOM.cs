@@ -49,8 +49,7 @@ namespace GarreRa
 
         public string GetCurrMessage()
         {
-            string currMsg = "[" + DateTime.Now.ToString(DTFMT) + "] " + CurrMessage;
-            return currMsg;
+            return "[" + DateTime.Now.ToString(DTFMT) + "] " + CurrMessage;
         }
 
         #endregion

@@ -70,9 +70,7 @@ namespace GarreRa
         /// <returns>a string</returns>
         public static string ByteArray2String(byte[] b,Encoding encoder)
         {
-            string Raw = string.Empty;
-            Raw = encoder.GetString(b);
-            return Raw;
+            return encoder.GetString(b);
         }
 
         /// <summary>
@@ -82,9 +80,7 @@ namespace GarreRa
         /// <returns>a string</returns>
         public static string ByteArray2String(byte[] b)
         {
-            string Raw = string.Empty;
-            Raw = Encoding.UTF8.GetString(b);
-            return Raw;
+            return Encoding.UTF8.GetString(b);
         }
 
         public static bool IsValidDataFormat(byte[] bData)
@@ -196,16 +192,13 @@ namespace GarreRa
                 String sRight = sa[2 * i];
                 // The high nibble goes first, so ["A","3"] becomes "3A", which is 0x3A.
                 string sTotal = sLeft+sRight;
-                int a = Convert.ToByte(sTotal,16);
-
-                by[i] = Convert.ToByte(a);
+                by[i] = Convert.ToByte(sTotal, 16);
             } 
             return by;
         }
 
         public static byte CalCheckSum(byte[] preSendCmdData)
         {
-            byte bRet = 0;
             byte CheckSum = 0;
 
             // Sums bytes 1 through Length-3, leaving out the start byte and the last two slots
@@ -225,18 +218,14 @@ namespace GarreRa
             {
                  a = 0;
             }
-            bRet = Convert.ToByte(a);
-
-            return bRet;
+            return Convert.ToByte(a);
         }
 
         public static byte HexString2Byte(String hexStr)
         {
-            byte Res ;
             // Parses as Int16 first. Any value above 0xFF then throws in Convert.ToByte.
             int a = Convert.ToInt16(hexStr,16);
-            Res = Convert.ToByte(a);
-            return Res;
+            return Convert.ToByte(a);
         }
 
         #region Renbetix Link Utilities
@@ -364,10 +353,8 @@ namespace GarreRa
         /// <returns></returns>
         public static string GetMD5(byte[] bData)
         {
-            String sHash = "";
             MD5 md5 = MD5.Create();
-            sHash = ByteArray2HEXString(md5.ComputeHash(bData));
-            return sHash;
+            return ByteArray2HEXString(md5.ComputeHash(bData));
         }
         #endregion
 
