@@ -539,8 +539,6 @@ namespace GarreRa
             byte[] snBA = new byte[4];
             System.Array.Copy(ReceiveBA, 4, idBA, 0, 7);
             System.Array.Copy(ReceiveBA, 11, snBA, 0, 4);
-            moduleID = RenbetixLinkUtil.ByteArray2HEXString(idBA);
-            moduleSN = RenbetixLinkUtil.ByteArray2HEXString(snBA);
             string iFV = ReceiveBA[17].ToString() + "." + ReceiveBA[16].ToString();
 
             moduleID = RenbetixLinkUtil.ByteArray2HEXString(idBA);
