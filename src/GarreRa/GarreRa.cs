@@ -109,15 +109,15 @@ namespace GarreRa
                 return;
             }
 
-            string settingStr = "";
+            string errMsg = "";
             try
             {
                 textBox1.AppendText(dstr + s + "\r\n");
             }
             catch (Exception ex)
             {
-                settingStr = "RenbetixLink.WriteLog Exception : " + ex.GetType().ToString() + " " + ex.Message;
-                textBox1.AppendText(settingStr);
+                errMsg = "RenbetixLink.WriteLog Exception : " + ex.GetType().ToString() + " " + ex.Message;
+                textBox1.AppendText(errMsg);
             }
         }
 

@@ -257,35 +257,35 @@ namespace GarreRa
                     if (reg.Match(SNSub).Success)
                     {
                         RegistryKey regSNSub = USBSN.OpenSubKey(SNSub);
-                        foreach (string subsub in regSNSub.GetSubKeyNames())
+                        foreach (string instanceName in regSNSub.GetSubKeyNames())
                         {
-                            RegistryKey subsubReg = regSNSub.OpenSubKey(subsub);
+                            RegistryKey instanceKey = regSNSub.OpenSubKey(instanceName);
 
-                            foreach (string subsubsub in subsubReg.GetSubKeyNames())
+                            foreach (string paramsName in instanceKey.GetSubKeyNames())
                             {
-                                if (string.Equals(subsubsub, "Device Parameters", StringComparison.OrdinalIgnoreCase))
+                                if (string.Equals(paramsName, "Device Parameters", StringComparison.OrdinalIgnoreCase))
                                 {
-                                    RegistryKey subsubsubReg = subsubReg.OpenSubKey(subsubsub);
+                                    RegistryKey paramsKey = instanceKey.OpenSubKey(paramsName);
 
-                                    foreach (string kk in subsubsubReg.GetValueNames())
+                                    foreach (string valueName in paramsKey.GetValueNames())
                                     {
-                                        if (kk == "PortName")
+                                        if (valueName == "PortName")
                                         {
-                                            string aa = (string)subsubsubReg.GetValue("PortName");
-                                            foreach (string zz in COMMAP.GetValueNames())
+                                            string portName = (string)paramsKey.GetValue("PortName");
+                                            foreach (string commName in COMMAP.GetValueNames())
                                             {
                                                 // Only SERIALCOMM values whose name contains
                                                 // "Device" are compared. A PortName left in Enum is
                                                 // accepted only if it also appears there.
-                                                if (zz.Contains("Device"))
+                                                if (commName.Contains("Device"))
                                                 {
-                                                    string uu = (string)COMMAP.GetValue(zz);
-                                                    if (aa == uu)
+                                                    string commPort = (string)COMMAP.GetValue(commName);
+                                                    if (portName == commPort)
                                                     {
-                                                        res = aa;
+                                                        res = portName;
                                                         // The instance key name is handed back as the serial
                                                         // number.
-                                                        aSN = subsub;
+                                                        aSN = instanceName;
                                                         return res;
                                                     }
                                                 }
