@@ -382,20 +382,15 @@ namespace GarreRa
                 {
                     s = "1,Save Device Setting Success.";
                 }
-
-                if (xCOM != null)
-                {
-                    xCOM.Disconnect();
-                }
             }
             else
             {
                 s = "0," + dstr1[1];
+            }
 
-                if (xCOM != null)
-                {
-                    xCOM.Disconnect();
-                }
+            if (xCOM != null)
+            {
+                xCOM.Disconnect();
             }
             return s;
         }
